@@ -1,0 +1,10 @@
+namespace ralneDor
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App
+    {
+
+    }
+}

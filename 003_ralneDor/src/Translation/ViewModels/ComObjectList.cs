@@ -1,0 +1,59 @@
+#region
+
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
+using ralneDor.vellaTorKNXConfig;
+
+#endregion
+
+namespace ralneDor.Translation.ViewModels
+{
+	/// <summary>
+	/// Wraps the adapter's co array and writes the whole array back after every change, so the
+	/// adapter always sees the current list.
+	/// </summary>
+	public class ComObjectList : ObservableCollection<co>
+	{
+		private readonly adapterconfig _adapter;
+
+		public ComObjectList(adapterconfig adapter)
+			: base(adapter.colist)
+		{
+			_adapter = adapter;
+			CollectionChanged += CoCollectionChanged;
+		}
+
+		public bool IsMoreThanMax { get; private set; }
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		protected virtual void OnPropertyChanged(string propertyName = null)
+		{
+			var handler = PropertyChanged;
+			if (handler != null)
+				handler(this, new PropertyChangedEventArgs(propertyName));
+		}
+
+		protected override void InsertItem(int index, co item)
+		{
+			// Indices 0 to 63 allow 64 objects; a later insert is dropped and only raises the
+			// notification, and IsMoreThanMax itself stays unchanged.
+			if (index > 63)
+			{
+				OnPropertyChanged("IsMoreThanMax");
+				return;
+			}
+
+			base.InsertItem(index, item);
+		}
+
+		private void CoCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			// Any add, remove or move replaces the adapter's array with a fresh copy of this
+			// collection.
+			_adapter.colist = this.ToArray();
+		}
+	}
+}
