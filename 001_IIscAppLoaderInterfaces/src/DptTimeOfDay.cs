@@ -124,8 +124,8 @@ namespace IIscAppLoaderInterfaces
         public object GetKnxValue()
         {
             // Unlike the other Dpt value types, the bus value here is a string, not a byte.
-            // Example: 7:05:09 on Tuesday gives "07:05:09 2". The weekday is the DayOfWeek number,
-            // where Sunday is 0.
+            // Example: 7:05:09 on Tuesday gives "07:05:09 2". The weekday is the KNX day number,
+            // where Monday is 1, Sunday is 7 and 0 is no day.
             return string.Format("{0:D2}:{1:D2}:{2:D2} {3}", Hour, Minute, Second, (int) Weekday);
         }
 

@@ -89,7 +89,7 @@ namespace ralneDor.Translation.Views
         /// </summary>
         private void DeleteTranslation()
         {
-            var collectionView = _gridTranslations.Items;
+            IEditableCollectionView collectionView = _gridTranslations.Items;
             // While a row is in edit mode, Delete must act on the cell text rather than remove the
             // row.
             if (collectionView.IsEditingItem)
