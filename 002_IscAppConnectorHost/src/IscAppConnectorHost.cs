@@ -433,7 +433,7 @@ namespace IscAppConnectorHost
                 {
                     new Parameter
                     {
-                        Type = Helper.SystemType2TypeName(ipAddress.GetType()),
+                        Type = Helper.SystemType2TypeName(typeof(string)),
                         Value = ipAddress.ToString()
                     }
                 }
@@ -563,9 +563,10 @@ namespace IscAppConnectorHost
             }
             else if (status.MessageType == "GoodBye")
             {
-                // On GoodBye from the host, receiving stops before the app's exit sequence runs.
-                _connection.Stop();
+                // On GoodBye from the host, the app's exit sequence runs and sends its GoodBye
+                // before receiving stops.
                 Exit();
+                _connection.Stop();
             }
         }
 
@@ -777,9 +778,9 @@ namespace IscAppConnectorHost
             }
             else if (request.ParameterList[1].Type == "DateTime")
             {
-                // Parsed with the current culture's date format.
-                var dateString = (string) request.ParameterList[1].Value;
-                var dt = DateTime.Parse(dateString);
+                // Json.NET has already made a DateTime of ISO text such as the host's own
+                // "yyyy-MM-ddTHH:mm:ss"; other text is parsed with the current culture's format.
+                var dt = Convert.ToDateTime(request.ParameterList[1].Value);
                 value = dt;
             }
             else if (request.ParameterList[1].Type == "TimeOfDay")
