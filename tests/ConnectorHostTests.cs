@@ -22,7 +22,7 @@ namespace Tests
         private static readonly string TestApp = typeof(IscApp).Assembly.Location;
 
         [Fact]
-        public void HostSaysHelloUntilAnsweredThenRunsThePingsAndEndsWithZeroOnExit()
+        public async Task HostSaysHelloUntilAnsweredThenRunsThePingsAndEndsWithZeroOnExit()
         {
             using (var peer = new ConnectorPeer(52162))
             {
@@ -39,13 +39,13 @@ namespace Tests
                 peer.Send(new Request { Id = "Peer_Exit", Method = "Exit" });
                 Assert.Equal((int) AppState.Exit, (int) peer.Next(MsgType.Status, "GoodBye")["State"]);
                 Assert.Equal("Exit", app.NextCall());
-                Assert.True(main.Wait(5000));
-                Assert.Equal(0, main.Result);
+                Assert.Same(main, await Task.WhenAny(main, Task.Delay(5000)));
+                Assert.Equal(0, await main);
             }
         }
 
         [Fact]
-        public void GoodByeFromTheConnectorEndsTheHostWithZero()
+        public async Task GoodByeFromTheConnectorEndsTheHostWithZero()
         {
             using (var peer = new ConnectorPeer(52162))
             {
@@ -58,8 +58,8 @@ namespace Tests
                 peer.Send(new StatusMessage { MessageType = "GoodBye", State = AppState.Exit });
                 Assert.Equal("Exit", app.NextCall());
                 peer.Next(MsgType.Status, "GoodBye");
-                Assert.True(main.Wait(5000));
-                Assert.Equal(0, main.Result);
+                Assert.Same(main, await Task.WhenAny(main, Task.Delay(5000)));
+                Assert.Equal(0, await main);
             }
         }
 
