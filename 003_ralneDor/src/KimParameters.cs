@@ -298,6 +298,16 @@ namespace ralneDor
             Close();
         }
 
+        private void _buttonDelete_Click(object sender, RoutedEventArgs e)
+        {
+            var parameter = _gridParameterNames.SelectedItem as IParameter;
+
+            if (parameter != null)
+            {
+                DeleteParameter(parameter);
+            }
+        }
+
         private void _buttonTranslate_Click(object sender, RoutedEventArgs e)
         {
             // Only rows whose item implements IParameter can be translated. With no selection
