@@ -31,7 +31,7 @@ namespace Tests
                 var hello = peer.Next(MsgType.Status, "Hello");
                 Assert.Equal(peer.Next(MsgType.Status, "Hello", 12000)["Port"], hello["Port"]);
                 peer.Send(new StatusMessage { MessageType = "HelloAgain", State = AppState.Running });
-                var app = WaitForApp();
+                var app = IscApp.Last;
                 Assert.Equal("Init", app.NextCall());
                 Assert.Equal("Run", app.NextCall());
                 Assert.Equal(hello["Port"], peer.Next(MsgType.Status, "Ping", 32000)["Port"]);
@@ -51,7 +51,7 @@ namespace Tests
             {
                 var main = Task.Run(() => IscAppLoader.Main(new[] { TestApp }));
                 peer.Handshake();
-                var app = WaitForApp();
+                var app = IscApp.Last;
                 Assert.Equal("Init", app.NextCall());
                 Assert.Equal("Run", app.NextCall());
 
@@ -74,13 +74,6 @@ namespace Tests
             // IIscAppLoaderInterfaces.dll holds no type IIscAppLoaderInterfaces.IscApp.
             Assert.Equal(1, IscAppLoader.Main(new[] { typeof(IIscApp).Assembly.Location }));
         }
-
-        internal static IscApp WaitForApp()
-        {
-            for (var i = 0; i < 100 && IscApp.Last == null; i++)
-                System.Threading.Thread.Sleep(50);
-            return IscApp.Last;
-        }
     }
 
     /// <summary>
@@ -96,11 +89,10 @@ namespace Tests
 
         public IscAppConnectorHostTests()
         {
-            IscApp.Last = null;
             _host = new Host(IPAddress.Loopback, _peer.Port);
             _host.Load(typeof(IscApp).Assembly.Location);
             _peer.Handshake();
-            _app = IscAppLoaderTests.WaitForApp();
+            _app = IscApp.Last;
             Assert.Equal("Init", _app.NextCall());
             Assert.Equal("Run", _app.NextCall());
         }

@@ -55,7 +55,7 @@ namespace Tests
                     var text = Encoding.UTF8.GetString(_udp.Receive(ref remote));
                     var message = JObject.Parse(text.Substring(1));
                     message["MsgType"] = text.Substring(0, 1);
-                    if (message["MessageType"] != null && (string) message["MessageType"] == "Hello")
+                    if ((string) message["MessageType"] == "Hello")
                         Host = new IPEndPoint(remote.Address, (int) message["Port"]);
                     if (text[0] == '0' + (int) MsgType.Request && Answer != null)
                     {

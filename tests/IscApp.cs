@@ -8,6 +8,7 @@ namespace Tests
     /// </summary>
     public class IscApp : IIscApp
     {
+        // Set by the host's Load, which creates the app before its first Hello goes out.
         public static IscApp Last;
         public readonly BlockingCollection<string> Calls = new BlockingCollection<string>();
         public readonly BlockingCollection<object> Values = new BlockingCollection<object>();
