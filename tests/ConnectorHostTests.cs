@@ -208,14 +208,19 @@ namespace Tests
         [Fact]
         public void ValuesThatCannotBeDecodedAreNeitherHandedOnNorAcknowledged()
         {
-            _peer.Dpts[1] = 10 << 16 | 1;
-            _peer.Dpts[2] = 5 << 16;
+            _peer.Dpts[1] = 5 << 16;
+            // The CO's DPT is cached first: values of a CO whose DPT is not yet known are handled
+            // at once, and each fetches the DPT and adds it to the cache, where only the first add
+            // succeeds.
+            Assert.Equal(_peer.SendValue(1, "Byte", 0), (string) _peer.Next(MsgType.Response, null)["Id"]);
+            Assert.Equal("OnValueReceived 1", _app.NextCall());
+            Assert.Equal((byte) 0, _app.Values.Take());
             _peer.SendValue(1, "TimeOfDay", "13:05:30 8");
             _peer.SendValue(1, "TimeOfDay", "13:05");
-            _peer.SendValue(2, "Byte", 256);
-            _peer.SendValue(2, "Unknown", 1);
-            var good = _peer.SendValue(2, "Byte", 1);
-            Assert.Equal("OnValueReceived 2", _app.NextCall());
+            _peer.SendValue(1, "Byte", 256);
+            _peer.SendValue(1, "Unknown", 1);
+            var good = _peer.SendValue(1, "Byte", 1);
+            Assert.Equal("OnValueReceived 1", _app.NextCall());
             Assert.Equal((byte) 1, _app.Values.Take());
             Assert.Equal(good, (string) _peer.Next(MsgType.Response, null)["Id"]);
         }
