@@ -2,6 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using IIscAppLoaderInterfaces;
 using IscAppConnectorHost;
@@ -99,8 +103,7 @@ namespace Tests
 
         public void Dispose()
         {
-            // The host is left as Main leaves it: its Dispose would leave the ping timer sending
-            // through a closed socket.
+            // The host is left as Main leaves it.
             _peer.Dispose();
         }
 
@@ -209,9 +212,7 @@ namespace Tests
         public void ValuesThatCannotBeDecodedAreNeitherHandedOnNorAcknowledged()
         {
             _peer.Dpts[1] = 5 << 16;
-            // The CO's DPT is cached first: values of a CO whose DPT is not yet known are handled
-            // at once, and each fetches the DPT and adds it to the cache, where only the first add
-            // succeeds.
+            // A good value first, which also caches the CO's DPT.
             Assert.Equal(_peer.SendValue(1, "Byte", 0), (string) _peer.Next(MsgType.Response, null)["Id"]);
             Assert.Equal("OnValueReceived 1", _app.NextCall());
             Assert.Equal((byte) 0, _app.Values.Take());
@@ -282,7 +283,9 @@ namespace Tests
             Assert.Equal("String", (string) dns["Type"]);
             Assert.Equal("10.1.2.3", (string) dns["Value"]);
             connector.SendValueReadRequest(7);
-            Assert.Equal(7, (int) _peer.Next(MsgType.Request, "SendValueReadRequest")["ParameterList"][0]["Value"]);
+            var read = _peer.Next(MsgType.Request, "SendValueReadRequest")["ParameterList"][0];
+            Assert.Equal("DWord", (string) read["Type"]);
+            Assert.Equal(7, (int) read["Value"]);
 
             Assert.Throws<ArgumentException>(() => connector.SetDnsServer(IPAddress.IPv6Loopback));
             _peer.Answer = request => new Response { Result = false };
@@ -303,6 +306,34 @@ namespace Tests
             Assert.Equal(serialPort != "", connector.IsSerialPortPresent);
             if (!File.Exists("/sys/bus/usb/devices/usb1/bConfigurationValue"))
                 Assert.False(connector.ResetUsbConfiguration());
+        }
+    }
+
+    /// <summary>
+    /// The UdpConnection alone, against a socket that only collects what it is sent.
+    /// </summary>
+    public class UdpConnectionTests
+    {
+        [Fact]
+        public void DisposeSaysGoodByeAndEndsTheReceiveLoopWithOrWithoutStop()
+        {
+            using (var sink = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                sink.Client.ReceiveTimeout = 5000;
+                var port = ((IPEndPoint) sink.Client.LocalEndPoint).Port;
+                var receiveThread = typeof(UdpConnection).GetField("_receiveThread", BindingFlags.NonPublic | BindingFlags.Instance);
+
+                var connection = new UdpConnection(IPAddress.Loopback, port);
+                connection.Dispose();
+                var remote = new IPEndPoint(IPAddress.Any, 0);
+                Assert.Equal("{ \"GoodBye\" }", Encoding.UTF8.GetString(sink.Receive(ref remote)));
+                Assert.True(((Thread) receiveThread.GetValue(connection)).Join(5000));
+
+                var stopped = new UdpConnection(IPAddress.Loopback, port);
+                stopped.Stop();
+                stopped.Dispose();
+                Assert.False(((Thread) receiveThread.GetValue(stopped)).IsAlive);
+            }
         }
     }
 }

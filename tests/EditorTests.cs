@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -20,10 +22,16 @@ namespace Tests
         {
             var config = new adapterconfig { colist = new[] { new co { objectname = "first" } } };
             var list = new ComObjectList(config);
+            var changed = new List<string>();
+            ((INotifyPropertyChanged) list).PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
             for (var i = 0; i < 70; i++)
                 list.Add(new co { objectname = "co" + i });
+            list.Insert(0, new co { objectname = "inserted" });
             Assert.Equal(64, list.Count);
             Assert.Equal(list, config.colist);
+            Assert.Equal("first", list[0].objectname);
+            Assert.True(list.IsMoreThanMax);
+            Assert.Contains("IsMoreThanMax", changed);
 
             list.RemoveAt(0);
             Assert.Equal(63, config.colist.Length);

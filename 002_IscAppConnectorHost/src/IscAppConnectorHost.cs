@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -58,7 +59,7 @@ namespace IscAppConnectorHost
         /// Caches each CO's DPT after the first lookup, so only the first read or write of a CO
         /// costs a GetCoDpt round trip. Entries are never removed.
         /// </summary>
-        protected readonly Dictionary<uint, DataPointType> _coDptMap = new Dictionary<uint, DataPointType>();
+        protected readonly ConcurrentDictionary<uint, DataPointType> _coDptMap = new ConcurrentDictionary<uint, DataPointType>();
 
         private readonly SdCardInformationProvider _sdCardInformationProvider = new SdCardInformationProvider();
         private readonly SerialInterfaceInfoProvider _serialInterfaceInfoProvider = new SerialInterfaceInfoProvider();
@@ -155,7 +156,7 @@ namespace IscAppConnectorHost
                 {
                     new Parameter
                     {
-                        Type = coId.GetType().ToString(),
+                        Type = Helper.SystemType2TypeName(coId.GetType()),
                         Value = coId
                     }
                 }
@@ -178,7 +179,7 @@ namespace IscAppConnectorHost
             if (!_coDptMap.TryGetValue(coId, out coDpt))
             {
                 coDpt = GetCoDpt(coId);
-                _coDptMap.Add(coId, coDpt);
+                _coDptMap[coId] = coDpt;
             }
 
             var systemType = GetTypeForDpt(coDpt);
@@ -652,7 +653,7 @@ namespace IscAppConnectorHost
             if (!_coDptMap.TryGetValue(coId, out coDpt))
             {
                 coDpt = GetCoDpt(coId);
-                _coDptMap.Add(coId, coDpt);
+                _coDptMap[coId] = coDpt;
             }
 
             object value;
@@ -940,6 +941,7 @@ namespace IscAppConnectorHost
 
         public void Dispose()
         {
+            _pingTimer?.Dispose();
             _connection.Dispose();
             _helloTimer.Dispose();
         }

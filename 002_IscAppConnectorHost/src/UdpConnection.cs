@@ -74,6 +74,15 @@ namespace IscAppConnectorHost
 
         public void Dispose()
         {
+            // Sets the stop flag as Stop does, so the receive loop ends once Close makes Receive
+            // throw. After Stop the socket is already closed and there is nothing left to do.
+            lock (_receiveThread)
+            {
+                if (_stopReceiveThread)
+                    return;
+                _stopReceiveThread = true;
+            }
+
             // Sent raw, without a type digit, and before Close, since the socket cannot send
             // afterwards.
             SendMsg("{ \"GoodBye\" }");
@@ -89,7 +98,7 @@ namespace IscAppConnectorHost
         }
 
         /// <summary>
-        /// Runs until Stop sets _stopReceiveThread. Any failure within one iteration, such as an
+        /// Runs until Stop or Dispose sets _stopReceiveThread. Any failure within one iteration, such as an
         /// empty datagram, a non-digit type or bad JSON, is logged at debug level and only drops
         /// that datagram.
         /// </summary>
@@ -257,8 +266,8 @@ namespace IscAppConnectorHost
                         Log.Debug(ex.Message);
                     }
 
-                    // Re-read after every datagram or exception. Once Stop closes the socket,
-                    // Receive throws, and this check ends the loop.
+                    // Re-read after every datagram or exception. Once Stop or Dispose closes the
+                    // socket, Receive throws, and this check ends the loop.
                     lock (_receiveThread)
                     {
                         stopReceiving = _stopReceiveThread;

@@ -26,11 +26,11 @@ namespace ralneDor
             // For example, "9.001" gives main 9 and sub 1, while "9" or "9.*" gives sub 0.
             uint mainType = GetTypeFromDptString(value, out uint subType);
             var ret = vellaTorKNXConfig.adapterconfig.Dpts.FirstOrDefault(dpt => dpt.Main == mainType && dpt.Sub == subType);
-            // An unknown subtype falls back to the main type's sub 0 entry, and First throws if
-            // none exists. When sub is already 0 and nothing matches, null is returned.
+            // An unknown subtype falls back to the main type's sub 0 entry. When nothing matches,
+            // null is returned.
             if (ret == null && subType > 0)
             {
-                ret = vellaTorKNXConfig.adapterconfig.Dpts.First(dpt => dpt.Main == mainType && dpt.Sub == 0);
+                ret = vellaTorKNXConfig.adapterconfig.Dpts.FirstOrDefault(dpt => dpt.Main == mainType && dpt.Sub == 0);
             }
             return ret;
         }

@@ -25,8 +25,8 @@ namespace ralneDor
 
             _parameterTypes.SelectedIndex = 0;
             // Runs after the type selection, so a count already taken from
-            // VisibleIpAddressParameters may be overwritten with 10 when any list holds more than
-            // ten entries.
+            // VisibleIpAddressParameters may be overwritten with 10 when the IP list holds more
+            // than ten entries.
             ReduceAllParametersToTen();
         }
 
@@ -79,24 +79,25 @@ namespace ralneDor
             if (ipparameters != null && ipparameters.Count() > 10)
             {
                 // Index 10 means a count of 10. Setting it fires _parameterCount_SelectionChanged,
-                // which stores 10 as the visible count of the currently selected type (IP at
-                // startup), not necessarily of the list being cut.
+                // which stores 10 as the visible count of the selected type, IP at startup.
                 _parameterCount.SelectedIndex = 10;
                 SetIpParamToGrid();
             }
 
+            // The count combo and the grid belong to the IP type, so the other lists are cut and
+            // their visible counts set here.
             var numberparameters = adapterconfig.Current.parameterlist.numberparameters;
             if (numberparameters != null && numberparameters.Count() > 10)
             {
-                _parameterCount.SelectedIndex = 10;
-                SetNumberParamToGrid();
+                adapterconfig.Current.parameterlist.VisibleNumberParameters = "10";
+                adapterconfig.Current.parameterlist.numberparameters = numberparameters.Take(10).ToArray();
             }
 
             var textparameters = adapterconfig.Current.parameterlist.textparameters;
             if (textparameters != null && textparameters.Count() > 10)
             {
-                _parameterCount.SelectedIndex = 10;
-                SetTextParamToGrid();
+                adapterconfig.Current.parameterlist.VisibleTextParameters = "10";
+                adapterconfig.Current.parameterlist.textparameters = textparameters.Take(10).ToArray();
             }
         }
 

@@ -64,7 +64,7 @@ namespace IscAppConnectorHost.InformationProvider
 
             try
             {
-                var p = new Process
+                using var p = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {

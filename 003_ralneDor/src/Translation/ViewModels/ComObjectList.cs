@@ -27,21 +27,21 @@ namespace ralneDor.Translation.ViewModels
 
 		public bool IsMoreThanMax { get; private set; }
 
-		public event PropertyChangedEventHandler PropertyChanged;
-
+		/// <summary>
+		/// Raised through the collection's own event, which bindings reach as INotifyPropertyChanged.
+		/// </summary>
 		protected virtual void OnPropertyChanged(string propertyName = null)
 		{
-			var handler = PropertyChanged;
-			if (handler != null)
-				handler(this, new PropertyChangedEventArgs(propertyName));
+			OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
 		}
 
 		protected override void InsertItem(int index, co item)
 		{
-			// Indices 0 to 63 allow 64 objects; a later insert is dropped and only raises the
-			// notification, and IsMoreThanMax itself stays unchanged.
-			if (index > 63)
+			// 64 objects at most; an insert into a full list, at any index, is dropped and sets
+			// IsMoreThanMax.
+			if (Count > 63)
 			{
+				IsMoreThanMax = true;
 				OnPropertyChanged("IsMoreThanMax");
 				return;
 			}
