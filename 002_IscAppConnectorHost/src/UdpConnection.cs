@@ -98,9 +98,9 @@ namespace IscAppConnectorHost
         }
 
         /// <summary>
-        /// Runs until Stop or Dispose sets _stopReceiveThread. Any failure within one iteration, such as an
-        /// empty datagram, a non-digit type or bad JSON, is logged at debug level and only drops
-        /// that datagram.
+        /// Runs until Stop or Dispose sets _stopReceiveThread. Any failure within one iteration,
+        /// such as an empty datagram, a non-digit type or bad JSON, is logged at debug level and
+        /// only drops that datagram.
         /// </summary>
         private void Receive()
         {
