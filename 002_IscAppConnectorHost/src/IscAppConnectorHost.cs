@@ -592,12 +592,11 @@ namespace IscAppConnectorHost
             Log.Debug(string.Format("Load DLL {0}", filename));
             var dll = Assembly.LoadFrom(filename);
             var filenameWithoutAnyExtension = Path.GetFileNameWithoutExtension(filename);
-            var assemblyName = filenameWithoutAnyExtension + ".IscApp";
-            Log.Debug(string.Format("Load Assembly {0}", assemblyName));
-            var iscApp = dll.GetType(assemblyName);
-            if (iscApp == null) throw new FileLoadException(string.Format("Could not find Type ({0}) in dll.", assemblyName), assemblyName);
-            var c = Activator.CreateInstance(iscApp);
-            _app = (IIscApp) c;
+            var typeName = filenameWithoutAnyExtension + ".IscApp";
+            Log.Debug(string.Format("Load Assembly {0}", typeName));
+            var appType = dll.GetType(typeName);
+            if (appType == null) throw new FileLoadException(string.Format("Could not find Type ({0}) in dll.", typeName), typeName);
+            _app = (IIscApp) Activator.CreateInstance(appType);
             _helloTimer.Change(0, 10000);
             Log.Debug(string.Format("DLL load successfully"));
         }
@@ -744,8 +743,7 @@ namespace IscAppConnectorHost
                     // DPT main 232 turns the 32-bit value into an RGB colour.
                     if (coDpt.Main == 232)
                     {
-                        var valueAsUint = (uint) value;
-                        value = KnxValueDecoder.ParseRgb(valueAsUint);
+                        value = KnxValueDecoder.ParseRgb((uint) value);
                     }
                 }
                 catch (OverflowException ex)
@@ -780,13 +778,11 @@ namespace IscAppConnectorHost
             {
                 // Json.NET has already made a DateTime of ISO text such as the host's own
                 // "yyyy-MM-ddTHH:mm:ss"; other text is parsed with the current culture's format.
-                var dt = Convert.ToDateTime(request.ParameterList[1].Value);
-                value = dt;
+                value = Convert.ToDateTime(request.ParameterList[1].Value);
             }
             else if (request.ParameterList[1].Type == "TimeOfDay")
             {
-                var formatted = (string) request.ParameterList[1].Value;
-                value = ParseTimeOfDay(formatted);
+                value = ParseTimeOfDay((string) request.ParameterList[1].Value);
             }
             else
             {

@@ -29,12 +29,12 @@ namespace IscAppConnectorHost
 
             // Default values
             var sLibraryFilename = string.Empty;
-            var ipAddressIscAppLoader = string.Empty;
+            var ipAddressConnectorApp = string.Empty;
             
             // Interpret command line
             try
             {
-                ParseCommandLine(args, ref sLibraryFilename, ref ipAddressIscAppLoader);
+                ParseCommandLine(args, ref sLibraryFilename, ref ipAddressConnectorApp);
             }
             catch (Exception ex)
             {
@@ -45,9 +45,9 @@ namespace IscAppConnectorHost
 
             // ParseCommandLine only picks strings, so the address is validated here. This failure
             // is logged but not written to the console.
-            if (!IPAddress.TryParse(ipAddressIscAppLoader, out var ipAddress))
+            if (!IPAddress.TryParse(ipAddressConnectorApp, out var ipAddress))
             {
-                var sMsg = $"Main(): Failed to parse IPAddress: {ipAddressIscAppLoader}";
+                var sMsg = $"Main(): Failed to parse IPAddress: {ipAddressConnectorApp}";
                 Log.Error(sMsg);
                 return 1;
             }

@@ -23,8 +23,8 @@ namespace IscAppConnectorHost
             var hasControl = (rawValue & 0x02) == 0x02;
 
             // Bit 0 - control_value
-            var controlKey = (rawValue & 0x01) == 0x01;
-            return new IIscAppLoaderInterfaces.DptControl(hasControl, controlKey);
+            var controlValue = (rawValue & 0x01) == 0x01;
+            return new IIscAppLoaderInterfaces.DptControl(hasControl, controlValue);
         }
 
         /// <summary>
@@ -36,8 +36,8 @@ namespace IscAppConnectorHost
             var hasControl = (rawValue & 0x08) == 0x08;
 
             // Bit 0..2 - control_value
-            var controlKey = (byte)(rawValue & 0x07);
-            return new IIscAppLoaderInterfaces.DptControlDimmingBlinds(hasControl, controlKey);
+            var stepCode = (byte)(rawValue & 0x07);
+            return new IIscAppLoaderInterfaces.DptControlDimmingBlinds(hasControl, stepCode);
         }
 
         /// <summary>

@@ -322,7 +322,7 @@ namespace IscAppConnectorHost
             if (Log.IsDebugEnabled)
                 Log.DebugFormat("Send: {0}", msgString);
 
-            _udpClient.Send(data, (int) data.Length, _connectorAppEndpoint);
+            _udpClient.Send(data, data.Length, _connectorAppEndpoint);
         }
 
 
@@ -330,7 +330,7 @@ namespace IscAppConnectorHost
         {
             var data = Encoding.UTF8.GetBytes(msg);
 
-            _udpClient.Send(data, (int) data.Length, _connectorAppEndpoint);
+            _udpClient.Send(data, data.Length, _connectorAppEndpoint);
         }
 
         /// <summary>
