@@ -113,8 +113,7 @@ namespace ralneDor
         /// </summary>
         private void SetParameterSelectionIndex(string visibleParameter)
         {
-            int visiblePara = Convert.ToInt32(visibleParameter);
-            _parameterCount.SelectedIndex = visiblePara;
+            _parameterCount.SelectedIndex = Convert.ToInt32(visibleParameter);
         }
         #endregion
 
@@ -270,9 +269,7 @@ namespace ralneDor
 
         private void _parameterCount_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            int parmaType = _parameterTypes.SelectedIndex;
-
-            switch (parmaType)
+            switch (_parameterTypes.SelectedIndex)
             {
                 case 0:
                     adapterconfig.Current.parameterlist.VisibleIpAddressParameters = _parameterCount.SelectedIndex.ToString();

@@ -54,8 +54,7 @@ namespace ralneDor.Translation.ViewModels
 			get
 			{
 				// A new provider each time returns a new list with the same fixed languages.
-				var lp = new LanguagesProvider();
-				return lp.Languages;
+				return new LanguagesProvider().Languages;
 			}
 		}
 

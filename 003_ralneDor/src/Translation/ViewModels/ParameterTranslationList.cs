@@ -46,7 +46,7 @@ namespace ralneDor.Translation.ViewModels
 			var parameterTranslationViewModel = translationViewModel as ParameterTranslationViewModel;
 			if (parameterTranslationViewModel != null)
 			{
-				RemoveFromTransaltions(parameterTranslationViewModel);
+				RemoveFromTranslations(parameterTranslationViewModel);
 				InitParameterTranslationCollection();
 			}
 		}
@@ -57,7 +57,7 @@ namespace ralneDor.Translation.ViewModels
 		/// Assumes the array is not null; only the first entry with equal language and description
 		/// is found, but the filter removes every element that is that same reference.
 		/// </summary>
-		private void RemoveFromTransaltions(ParameterTranslationViewModel translationViewModel)
+		private void RemoveFromTranslations(ParameterTranslationViewModel translationViewModel)
 		{
 			if (_parameter is ipparam)
 			{
