@@ -83,9 +83,9 @@ namespace ProgrammableAppSigner
             var certFilename = Path.GetFileName(commandLineArguments.PrivateKeyCertificatePath.Value);
             // Compares the certificate path with where a file of the same name would sit directly
             // in the app directory; a certificate in a subfolder is not detected here.
-            var certputfile = new Uri(commandLineArguments.ApplicationInputDirectory.Combine(certFilename).Value);
-            var actualputfile = new Uri(commandLineArguments.PrivateKeyCertificatePath.Value);
-            if (certputfile == actualputfile)
+            var certInAppDirectory = new Uri(commandLineArguments.ApplicationInputDirectory.Combine(certFilename).Value);
+            var certLocation = new Uri(commandLineArguments.PrivateKeyCertificatePath.Value);
+            if (certInAppDirectory == certLocation)
             {
                 throw new InvalidCommandLineException(string.Format("Please do not put your private key certificate ({0}) into the application directory. It would be undesirable to deliver this secret piece of information to someone else.", certFilename));
             }

@@ -235,8 +235,7 @@ namespace ProgrammableAppSigner
             };
             rsaProvider.FromXmlString(strPrivateKey);
 
-            var hashbytes = rsaProvider.SignData(data, "SHA256");
-            return hashbytes;
+            return rsaProvider.SignData(data, "SHA256");
         }
 
         private static void EncodePemCertificate(byte[] rawCertificate, Stream destination)
